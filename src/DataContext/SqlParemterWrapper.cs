@@ -1,0 +1,159 @@
+using Dapper;
+using Ethics.HelperModules.DataContext;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Reflection;
+
+namespace Ethics.HelperModules.DataContext
+{
+public class PrepareDapperParameterList : IDisposable
+{
+    public DynamicParameters GetDapperParameterFromObject(object objModel)
+    {
+       return  (DynamicParameters)getDapperParam(objModel);
+      
+    }
+
+    private object getDapperParam(object objModel,bool isString =false)
+    {
+        DynamicParameters param = new DynamicParameters();
+        List<string> listString = new List<string>();
+        if (objModel != null)
+        {
+            Type t = objModel.GetType();
+            PropertyInfo[] prop = t.GetProperties();
+
+            var ignoreSQlParamProp = prop.Where(x => !Attribute.IsDefined(x, typeof(IgnoreSqlParameterAttribute)));
+            foreach (var pro in ignoreSQlParamProp.Where(x => x.GetValue(objModel) != null).ToList())
+            {
+
+                if (pro.GetValue(objModel) != null || (pro.GetValue(objModel) != null && pro.GetValue(objModel).GetType() == typeof(string) && !string.IsNullOrEmpty((string)pro.GetValue(objModel))))
+                {
+                    string parameterName = string.Format("@{0}", pro.Name);
+                    var SqlParameterNameAttribute = pro.GetCustomAttributes(typeof(SqlParameterNameAttribute), false);
+                    if (SqlParameterNameAttribute.Length > 0)
+                    {
+                        if ((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName != null && !string.IsNullOrEmpty((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName))
+                        {
+                            if (!isString)
+                            {
+                                parameterName = string.Format("@{0}", (SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName);
+                            }
+                            else {
+                                parameterName = getValueString(pro.GetValue(objModel), (SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName);
+                            }
+                        }
+                        else if (isString)
+                        {
+                            parameterName = getValueString(pro.GetValue(objModel), pro.Name);
+                        }
+                      
+                    }
+                    else if (isString)
+                    {
+                        parameterName = getValueString(pro.GetValue(objModel), pro.Name);
+                    }
+
+                    if (!isString)
+                    {
+                        param.Add(parameterName, pro.GetValue(objModel));
+                    }
+                    else {
+                        listString.Add(parameterName);
+                    }
+                  
+                }
+            }
+
+        }
+        if(!isString)
+        {
+            return param;
+        }
+        else
+        {
+            return listString;
+        }
+       
+    
+    }
+
+
+    public string  SPInlineDapperParamsFromObject(string  spName, object objModel)
+    {
+        List<string> listParams = (List<string>)getDapperParam(objModel, true);
+        return string.Format("{0} {1}", spName, string.Join(",", listParams.ToArray()));
+    }
+    public void Dispose()
+    {
+        
+    }
+
+    private string getValueString(object objValue, string PropName)
+    {
+        string valueString;
+        if (objValue.GetType() == typeof(string))
+        {
+            valueString = string.Format("@{0}='{1}'", PropName, ((string)objValue).Replace("'", "''"));
+        }
+        else
+        {
+            valueString = string.Format("@{0}={1}", PropName, objValue);
+        }
+
+        return valueString;
+        
+    }
+}
+
+
+
+public class PrepareSqlParameterList : IDisposable
+{
+    public List<SqlParameter> GetSqlParameterFromObject(object objModel)
+    {
+        List<SqlParameter> sqlParam = new List<SqlParameter>();
+        if (objModel != null)
+        {
+            Type t = objModel.GetType();
+            PropertyInfo[] prop = t.GetProperties();
+
+            var ignoreSQlParamProp = prop.Where(x => !Attribute.IsDefined(x, typeof(IgnoreSqlParameterAttribute)));
+            foreach (var pro in ignoreSQlParamProp)
+            {
+
+                if (pro.GetValue(objModel) != null || (pro.GetValue(objModel) != null && pro.GetValue(objModel).GetType() == typeof(string) && !string.IsNullOrEmpty((string)pro.GetValue(objModel))))
+                {
+                    string parameterName = string.Format("@{0}", pro.Name);
+                    var SqlParameterNameAttribute = pro.GetCustomAttributes(typeof(SqlParameterNameAttribute), false);
+                    if (SqlParameterNameAttribute.Length > 0)
+                    {
+                        if ((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName != null && !string.IsNullOrEmpty((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName))
+                        {
+                            parameterName = string.Format("@{0}", (SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName);
+                        }
+                    }
+
+                    SqlParameter parameter = new SqlParameter(parameterName, pro.GetValue(objModel));
+                    var outputAttribute = pro.GetCustomAttributes(typeof(OutputSqlParameterAttribute), false);
+                    if (outputAttribute.Length > 0)
+                    {
+                        parameter.Direction = (outputAttribute[0] as OutputSqlParameterAttribute).ParamDirection;
+                    }
+                      
+                    sqlParam.Add(parameter);
+                }
+            }
+
+        }
+        return sqlParam;
+    }
+
+    public void Dispose()
+    {
+    }
+}
+}
