@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using Dapper;
-using DapperExtensions;
 using System.Data.Entity.Validation;
 using Microsoft.CSharp.RuntimeBinder;
 using Ethics.HelperModules.DataContext;

@@ -37,7 +37,7 @@ namespace Ethics.HelperModules.SchedulerLogic
                                     IEnumerable<string> days = DaysInWeek(dateTime.Year, dateTime.Month, GetWeekNumber(dateTime, Convert.ToInt32(objSch.SchReccursEvery)), intDays).ToList();
                                     if (days.Any())
                                     {
-                                        retDt = Convert.ToDateTime(days.First());
+                                        retDt = DateTime.ParseExact(days.First(), "dd-MM-yyyy", CultureInfo.InvariantCulture);
                                         Logger.Log(retDt.ToString(), LogType.Error);
                                     }
                                     else
@@ -64,7 +64,7 @@ namespace Ethics.HelperModules.SchedulerLogic
                                     IEnumerable<string> days = DaysInWeek(dt.Year, dt.Month, (int)objSch.SchMonthTheWeek, new int[] { (int)objSch.SchMonthTheDay }).ToList();
                                     if (days.Any())
                                     {
-                                        retDt = Convert.ToDateTime(days.First());
+                                        retDt = DateTime.ParseExact(days.First(), "dd-MM-yyyy", CultureInfo.InvariantCulture);
                                     }
                                     else {
                                         retDt = DateTime.Now;
@@ -103,7 +103,7 @@ namespace Ethics.HelperModules.SchedulerLogic
                 let dayDate = date.AddDays(day)
                 let week2 = calendar.GetWeekOfYear(dayDate, CalendarWeekRule.FirstDay, DayOfWeek.Sunday) - firstWeek + 1
                 where week2 == week && dayDate > DateTime.Now && daysin.Contains((int)dayDate.DayOfWeek)
-                select dayDate.Day + 1;
+                select dayDate.Day;
             foreach (var d in daysInWeek)
                 yield return $"{d:00}-{month:00}-{year:0000}";
         }

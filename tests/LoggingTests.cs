@@ -1,0 +1,80 @@
+using System;
+using System.Data.Entity.Validation;
+using System.IO;
+using System.Linq;
+using Ethics.HelperModules.Logging;
+using Ethics.HelperModules.ReadConnection;
+using Xunit;
+
+namespace Ethics.HelperModules.Tests
+{
+    public class LoggingTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "ehm-" + Guid.NewGuid().ToString("N"));
+
+        public LoggingTests()
+        {
+            Directory.CreateDirectory(dir);
+            Logger.baseDir = Path.Combine(dir, "Logs");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        // The file name Logger gives a day's log of one kind.
+        public static string LogFile(string kind, DateTime day)
+        {
+            return Logger.baseDir + "\\" + kind + "_" + day.Day + day.Month + day.Year + ".txt";
+        }
+
+        static Exception Thrown(string message)
+        {
+            try { throw new InvalidOperationException(message); }
+            catch (Exception ex) { return ex; }
+        }
+
+        [Fact]
+        public void Log_WritesJsonEntriesThatReadBackFolded()
+        {
+            Assert.True(Logger.Log("disk full", LogType.Error));
+            Logger.Log("disk full", LogType.Error);
+            Logger.Log("{\"message\":\"prepared\"}", LogType.Error);
+            Logger.Log(Thrown("bad input"), LogType.Error);
+
+            var entries = new SendErrorLog(LogFile("ErroLog", DateTime.Now)).GetJsonObject("S1", "C1");
+            Assert.Equal(new[] { "disk full", "prepared", "bad input" }, entries.Select(e => e.message));
+            Assert.Equal(new int?[] { 2, null, 1 }, entries.Select(e => e.reccurence_count));
+            Assert.All(entries, e => Assert.Equal(("S1", "C1"), (e.store_code, e.client_code)));
+            Assert.Equal("medium", entries[2].priority);
+            Assert.Contains(nameof(Thrown), entries[2].stack_trace);
+
+            Logger.Log("started", LogType.Normal);
+            Logger.Log(new DbEntityValidationException("invalid"), LogType.SqlError);
+            Assert.Contains("\"message\":\"started\"", File.ReadAllText(LogFile("Log", DateTime.Now)));
+            Assert.Contains("Time", File.ReadAllText(LogFile("SqlErrorLog", DateTime.Now)));
+
+            Assert.Equal("Error File Not found", Assert.Throws<Exception>(() => new SendErrorLog(Path.Combine(dir, "none.txt"))).Message);
+            Assert.Empty(new SendErrorLog().GetJsonObject("S1", "C1"));
+            Assert.Contains("\"message\":\"x\"", Logger.ExceptionDetail(Thrown("x")));
+            Assert.Contains(nameof(Log_WritesJsonEntriesThatReadBackFolded), "here".ToStackFrame());
+        }
+
+        [Fact]
+        public void ReadConnectionString_ReadsTheEncryptedFile()
+        {
+            string file = Path.Combine(dir, "con.txt");
+            var reader = new ReadConnectionString(file);
+            Assert.Equal("", reader.ConStr);
+            File.WriteAllText(file, reader.EncryptString("<Connection><Server><sName>127.0.0.1,1433</sName><uName>pos</uName>"
+                + "<uPassword>p@ss</uPassword><uDbName>posdb</uDbName><uPCName>TILL-1</uPCName></Server></Connection>"));
+
+            Assert.DoesNotContain("posdb", File.ReadAllText(file));
+            reader = new ReadConnectionString(file);
+            Assert.Equal("Data Source=127.0.0.1,1433;Initial Catalog=posdb; Persist Security Info=True;User ID=pos;Password=p@ss;", reader.ConStr);
+            Assert.Equal("TILL-1", reader.MachieName);
+            Assert.Equal("abc", reader.DecrytString(reader.EncryptString("abc")));
+        }
+    }
+}
