@@ -1,7 +1,10 @@
 #!/usr/bin/env bash
-# Builds the library and runs every test. Run from anywhere: bash test.sh
+# Installs and starts MariaDB with the tests' data, builds the library and runs every test.
+# Run from anywhere: bash test.sh
 set -euo pipefail
 cd "$(dirname "$0")"
+
+bash stubs/mariadb.sh tests/data/mysql.sql
 
 dotnet build tests --nologo -v q
 set +e
