@@ -1,10 +1,12 @@
 #!/usr/bin/env bash
-# Installs and starts MariaDB with the tests' data, builds the library and runs every test.
-# Run from anywhere: bash test.sh
+# Installs and starts MariaDB with the tests' data and the stand-ins' sample database, starts the
+# stand-ins, builds the library, runs every test and stops the stand-ins. Run: bash test.sh
 set -euo pipefail
 cd "$(dirname "$0")"
 
-bash stubs/mariadb.sh tests/data/mysql.sql
+bash stubs/mariadb.sh tests/data/mysql.sql stubs/posdb.sql
+trap 'bash stubs/standins.sh stop' EXIT
+bash stubs/standins.sh start
 
 dotnet build tests --nologo -v q
 set +e
