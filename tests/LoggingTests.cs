@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Ethics.HelperModules.Logging;
 using Ethics.HelperModules.ReadConnection;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Ethics.HelperModules.Tests
@@ -59,6 +60,36 @@ namespace Ethics.HelperModules.Tests
             Assert.Empty(new SendErrorLog().GetJsonObject("S1", "C1"));
             Assert.Contains("\"message\":\"x\"", Logger.ExceptionDetail(Thrown("x")));
             Assert.Contains(nameof(Log_WritesJsonEntriesThatReadBackFolded), "here".ToStackFrame());
+        }
+
+        [Fact]
+        public void Upload_SendsYesterdaysFoldedEntriesToTheCollector()
+        {
+            Logger.Log("printer offline", LogType.Error);
+            Logger.Log("printer offline", LogType.Error);
+            Logger.Log("drawer open", LogType.Error);
+            string yesterday = LogFile("ErroLog", DateTime.Now.AddDays(-1));
+            File.Move(LogFile("ErroLog", DateTime.Now), yesterday);
+
+            var upload = new SendErrorLog();
+            Assert.Equal(2, upload.GetListByPath(new FileInfo(yesterday), "S001", "C01").Count);
+            string collected = Path.Combine(Settings.Root, Settings.Get("LOG_FILE"));
+            int before = File.Exists(collected) ? File.ReadAllLines(collected).Length : 0;
+            var info = new SendErrorModel
+            {
+                ApiUserName = Settings.Get("LOG_USER"), ApiPassword = Settings.Get("LOG_PASSWORD"), DbName = Settings.Get("LOG_DB"),
+                BaseAddress = Settings.HttpBase, LogList = upload.GetJsonObject("S001", "C01")
+            };
+            Assert.True(upload.SendErrorLogToApi(info));
+
+            var lines = File.ReadAllLines(collected).Skip(before).Select(JObject.Parse).ToList();
+            Assert.Equal(new[] { "printer offline", "drawer open" }, lines.Select(l => (string)l["message"]));
+            Assert.Equal(new[] { 2, 1 }, lines.Select(l => (int)l["reccurence_count"]));
+            Assert.All(lines, l => Assert.Equal(("S001", "C01"), ((string)l["store_code"], (string)l["client_code"])));
+
+            info.ApiPassword = "wrong";
+            Assert.False(upload.SendErrorLogToApi(info));
+            Assert.Equal(before + 2, File.ReadAllLines(collected).Length);
         }
 
         [Fact]

@@ -1,5 +1,8 @@
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Ethics.HelperModules.CommonClass;
+using Ethics.HelperModules.Logging;
 using Xunit;
 
 namespace Ethics.HelperModules.Tests
@@ -13,6 +16,43 @@ namespace Ethics.HelperModules.Tests
                 ApiName = "ShopPOS", ApiURL = apiUrl, QueryString = "?{0}={1}&{2}={3}&number={4}&text={5}",
                 UserParamValue = "user", UserName = "shop", PasswordParamValue = "password", Password = "secret"
             };
+        }
+
+        static SMSApiConfig Gateway(string path = "sms/send")
+        {
+            var config = Config(Settings.HttpBase + path);
+            config.UserName = Settings.Get("SMS_USER");
+            config.Password = Settings.Get("SMS_PASSWORD");
+            return config;
+        }
+
+        [Fact]
+        public async Task Gateway_SendsOtpPasswordAndText()
+        {
+            Logger.baseDir = Path.Combine(Path.GetTempPath(), "ehm-sms-logs");
+            var config = Gateway();
+            var otp = await config.SendPasswordSMS("9876543210", "482913", SMSType.OTPNumber);
+            Assert.Equal(("000", "9876543210"), (otp.ErrorCode, otp.MessageData.Single().Number));
+            Assert.Equal("Dear Member, Your OTP for ShopPOS is 482913 Set password your account.", otp.MessageData[0].MessageParts[0].Text);
+
+            string password = config.GeneratePassword(0, SMSType.Password);
+            config.PasswordTextMessage = "{1}: use {0}";
+            var sent = await config.SendPasswordSMS("9876543210", password, SMSType.Password);
+            Assert.Equal("ShopPOS: use " + password, sent.MessageData[0].MessageParts[0].Text);
+            Assert.True(sent.JobId > otp.JobId);
+
+            var text = await config.SendSMS("9876543210,9123456789", "Store opens at 9");
+            Assert.Equal(new[] { "9876543210", "9123456789" }, text.MessageData.Select(m => m.Number));
+            Assert.Equal("Store opens at 9", text.MessageData[1].MessageParts[0].Text);
+
+            config.Password = "wrong";
+            var refused = await config.SendPasswordSMS("9876543210", "1", SMSType.OTPNumber);
+            Assert.Equal(("001", (long?)null), (refused.ErrorCode, refused.JobId));
+            Assert.Null((await config.SendSMS("9876543210", "x")).JobId);
+
+            var missing = await Gateway("sms/nowhere").SendSMS("9876543210", "x");
+            Assert.Equal(("NotFound", "Not Found"), (missing.ErrorCode, missing.ErrorMessage));
+            Assert.Equal("BadRequest", (await Gateway().SendPasswordSMS("", "1", SMSType.OTPNumber)).ErrorCode);
         }
 
         [Fact]

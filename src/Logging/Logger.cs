@@ -473,7 +473,7 @@ namespace Ethics.HelperModules.Logging
 
                  req.@params.args = sendInfo.LogList;
                  var requestContent = new StringContent(req.ToSerialize(), Encoding.UTF8, "application/json");
-                 requestContent.Headers.Add("Access-Control-Allow-Origin", "*");
+                 requestContent.Headers.TryAddWithoutValidation("Access-Control-Allow-Origin", "*");
                  // The session header value is read from result.cache_hashes.load_menus of the
                  // auth response.
                  requestContent.Headers.Add("session_id", authRes.result.cache_hashes.load_menus);

@@ -1,5 +1,6 @@
 // Stand-ins for the servers that the library calls and that can't be had here. Not the real
-// servers: a SQL Server stand-in (TdsServer.cs) that hands the work to MariaDB. It reads
+// servers: a SQL Server stand-in (TdsServer.cs) that hands the work to MariaDB, and the token
+// API, SMS gateway and error-log collector (HttpStandIns.cs). It reads
 // stubs/settings.env (or the file given as the first argument) and runs until it is stopped.
 using System.Globalization;
 
@@ -19,6 +20,7 @@ namespace StandIns
                 .ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
 
             new TdsServer(GetInt("TDS_PORT")).Start();
+            new HttpStandIns(GetInt("HTTP_PORT")).Start();
             Console.WriteLine("stand-ins ready");
             Thread.Sleep(Timeout.Infinite);
         }
