@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Threading.Tasks;
 using Ethics.HelperModules.ApiCallLogic;
 using Ethics.HelperModules.ExtensionMethods;
@@ -27,9 +26,8 @@ namespace Ethics.HelperModules.Tests
     }
 
     /// <summary>AuthorizeAPI against the token API stand-in.</summary>
-    public class ApiTests : IDisposable
+    public class ApiTests : TempDirTests
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "ehm-" + Guid.NewGuid().ToString("N"));
         readonly List<string> messages = new List<string>();
 
         public ApiTests()
@@ -41,12 +39,12 @@ namespace Ethics.HelperModules.Tests
 
         void Collect(string message, LogType type) => messages.Add(message);
 
-        public void Dispose()
+        public override void Dispose()
         {
             AuthorizeAPI.OnSendLog -= Collect;
             // The token file is named TokenDirPath + "\EILKEY.txt".
             File.Delete(dir + "\\EILKEY.txt");
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            base.Dispose();
         }
 
         ApiReq Request(string user = null) => new ApiReq { BaseAddress = Settings.HttpBase, TokenDirPath = dir, UserName = user, Password = Settings.Get("API_PASSWORD") };

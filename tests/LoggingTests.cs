@@ -9,21 +9,8 @@ using Xunit;
 
 namespace Ethics.HelperModules.Tests
 {
-    public class LoggingTests : IDisposable
+    public class LoggingTests : TempDirTests
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "ehm-" + Guid.NewGuid().ToString("N"));
-
-        public LoggingTests()
-        {
-            Directory.CreateDirectory(dir);
-            Logger.baseDir = Path.Combine(dir, "Logs");
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         // The file name Logger gives a day's log of one kind.
         public static string LogFile(string kind, DateTime day)
         {

@@ -7,7 +7,7 @@ using Scheduler = Ethics.HelperModules.SchedulerLogic.SchedulerLogic;
 
 namespace Ethics.HelperModules.Tests
 {
-    public class SchedulerTests
+    public class SchedulerTests : TempDirTests
     {
         [Fact]
         public void DaysInWeek_GivesTheMatchingDays()

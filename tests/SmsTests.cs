@@ -1,13 +1,11 @@
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ethics.HelperModules.CommonClass;
-using Ethics.HelperModules.Logging;
 using Xunit;
 
 namespace Ethics.HelperModules.Tests
 {
-    public class SmsTests
+    public class SmsTests : TempDirTests
     {
         static SMSApiConfig Config(string apiUrl = "")
         {
@@ -29,7 +27,6 @@ namespace Ethics.HelperModules.Tests
         [Fact]
         public async Task Gateway_SendsOtpPasswordAndText()
         {
-            Logger.baseDir = Path.Combine(Path.GetTempPath(), "ehm-sms-logs");
             var config = Gateway();
             var otp = await config.SendPasswordSMS("9876543210", "482913", SMSType.OTPNumber);
             Assert.Equal(("000", "9876543210"), (otp.ErrorCode, otp.MessageData.Single().Number));

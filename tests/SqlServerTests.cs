@@ -16,21 +16,8 @@ namespace Ethics.HelperModules.Tests
     /// <summary>
     /// The connection file and the POS sync repository, through the SQL Server stand-in.
     /// </summary>
-    public class SqlServerTests : IDisposable
+    public class SqlServerTests : TempDirTests
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "ehm-" + Guid.NewGuid().ToString("N"));
-
-        public SqlServerTests()
-        {
-            Directory.CreateDirectory(dir);
-            Logger.baseDir = Path.Combine(dir, "Logs");
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         ReadConnectionString ConnectionFile(string password)
         {
             string file = Path.Combine(dir, Guid.NewGuid().ToString("N"));

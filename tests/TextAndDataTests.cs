@@ -43,7 +43,7 @@ namespace Ethics.HelperModules.Tests
         public string Name { get; set; }
     }
 
-    public class TextAndDataTests
+    public class TextAndDataTests : TempDirTests
     {
         [Fact]
         public void Barcode_JoinsPatternRowsAndSkipsUnknownEntities()
