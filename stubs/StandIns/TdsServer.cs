@@ -2,7 +2,6 @@
 // System.Data.SqlClient sends with Encrypt off (PRELOGIN, LOGIN7, RPC calls of stored procedures)
 // and hands the real work to MariaDB: the login opens a MariaDB connection with the same user,
 // password and database, and each RPC calls the MariaDB procedure of the same name.
-using System.Data;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
