@@ -79,26 +79,29 @@ namespace Ethics.HelperModules.Tests
         }
 
         [Fact]
-        public async Task Requests_WithoutAKnownTokenAreRefused()
+        public async Task Requests_WithoutAValidTokenLogInFirstOrAreRefused()
         {
             using (var api = new AuthorizeAPI(Request(Settings.Get("API_USER"))))
             {
                 var anonymous = await api.SendRequest(new ItemRequest { AuthType = AuthType.AllowAnonymous, APIendPoint = "api/public/echo", QueryParameter = "?a=1" });
                 Assert.Equal("{\"a\":\"1\"}", await anonymous.Content.ReadAsStringAsync());
                 Assert.Null(await api.SendRequest(new ItemRequest { APIendPoint = "" }));
+                Assert.Equal("5", (await api.SendRequest<EchoItem>(new ItemRequest { QueryParameter = "?id=5" })).id);
                 File.WriteAllText(api.ValidateAndGenerateFilePath(), "forged-token".ToAESSyncEncrypt());
             }
-            using (var api = new AuthorizeAPI(Request()))
-            {
-                var refused = await Assert.ThrowsAsync<Exception>(() => api.SendRequest<EchoItem>(new ItemRequest()));
-                Assert.Contains("Authorization has been denied", refused.Message);
-            }
+            // The cached token fails the check, which logs in again before the first request goes out.
+            using (var api = new AuthorizeAPI(Request(Settings.Get("API_USER"))))
+                Assert.Equal("6", (await api.SendRequest<EchoItem>(new ItemRequest { QueryParameter = "?id=6" })).id);
 
             var wrong = Request(Settings.Get("API_USER"));
             wrong.Password = "wrong";
             File.Delete(dir + "\\EILKEY.txt");
             using (var api = new AuthorizeAPI(wrong))
+            {
                 Assert.Null((await api.Login()).access_token);
+                var refused = await Assert.ThrowsAsync<Exception>(() => api.SendRequest<EchoItem>(new ItemRequest()));
+                Assert.Contains("Authorization has been denied", refused.Message);
+            }
         }
     }
 }

@@ -51,6 +51,8 @@ namespace Ethics.HelperModules.Tests
             Assert.Equal("abcdefghij0123456789kl", request.reqdet);
             var back = new UserSendRequest(request.reqdet);
             Assert.Equal(("abcdefghijkl", "0123456789"), (back.req, back.token));
+            back = new UserSendRequest(new UserRequest { req = "abcdefghij", token = "0123456789" }.reqdet);
+            Assert.Equal(("abcdefghij", "0123456789"), (back.req, back.token));
             Assert.Equal("", new UserRequest { req = "abc" }.reqdet);
         }
     }

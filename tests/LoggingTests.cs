@@ -2,6 +2,7 @@ using System;
 using System.Data.Entity.Validation;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Ethics.HelperModules.Logging;
 using Ethics.HelperModules.ReadConnection;
 using Newtonsoft.Json.Linq;
@@ -14,7 +15,7 @@ namespace Ethics.HelperModules.Tests
         // The file name Logger gives a day's log of one kind.
         public static string LogFile(string kind, DateTime day)
         {
-            return Logger.baseDir + "\\" + kind + "_" + day.Day + day.Month + day.Year + ".txt";
+            return Logger.baseDir + "\\" + kind + "_" + day.ToString("ddMMyyyy") + ".txt";
         }
 
         static Exception Thrown(string message)
@@ -41,7 +42,12 @@ namespace Ethics.HelperModules.Tests
             Logger.Log("started", LogType.Normal);
             Logger.Log(new DbEntityValidationException("invalid"), LogType.SqlError);
             Assert.Contains("\"message\":\"started\"", File.ReadAllText(LogFile("Log", DateTime.Now)));
-            Assert.Contains("Time", File.ReadAllText(LogFile("SqlErrorLog", DateTime.Now)));
+            Assert.Contains("Time", new SendErrorLog(LogFile("SqlErrorLog", DateTime.Now)).GetJsonObject("S1", "C1").Single().message);
+            // 1 November and 11 January get files of their own.
+            Assert.NotEqual(Logger.GetLogFilePath(LogType.Error, new DateTime(2026, 11, 1)), Logger.GetLogFilePath(LogType.Error, new DateTime(2026, 1, 11)));
+
+            Parallel.For(0, 200, i => Logger.Log("entry " + i, LogType.Normal));
+            Assert.Equal(201, new SendErrorLog(LogFile("Log", DateTime.Now)).GetJsonObject("S1", "C1").Count);
 
             Assert.Equal("Error File Not found", Assert.Throws<Exception>(() => new SendErrorLog(Path.Combine(dir, "none.txt"))).Message);
             Assert.Empty(new SendErrorLog().GetJsonObject("S1", "C1"));

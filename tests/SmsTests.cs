@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ethics.HelperModules.CommonClass;
@@ -38,11 +40,11 @@ namespace Ethics.HelperModules.Tests
             Assert.Equal("ShopPOS: use " + password, sent.MessageData[0].MessageParts[0].Text);
             Assert.True(sent.JobId > otp.JobId);
 
-            var text = await config.SendSMS("9876543210,9123456789", "Store opens at 9");
+            var text = await config.SendSMS("9876543210,9123456789", "Tea & coffee: 50% off");
             Assert.Equal(new[] { "9876543210", "9123456789" }, text.MessageData.Select(m => m.Number));
-            Assert.Equal("Store opens at 9", text.MessageData[1].MessageParts[0].Text);
+            Assert.Equal("Tea & coffee: 50% off", text.MessageData[1].MessageParts[0].Text);
 
-            config.Password = "wrong";
+            config.Password = "wrong-pass";
             var refused = await config.SendPasswordSMS("9876543210", "1", SMSType.OTPNumber);
             Assert.Equal(("001", (long?)null), (refused.ErrorCode, refused.JobId));
             Assert.Null((await config.SendSMS("9876543210", "x")).JobId);
@@ -50,6 +52,10 @@ namespace Ethics.HelperModules.Tests
             var missing = await Gateway("sms/nowhere").SendSMS("9876543210", "x");
             Assert.Equal(("NotFound", "Not Found"), (missing.ErrorCode, missing.ErrorMessage));
             Assert.Equal("BadRequest", (await Gateway().SendPasswordSMS("", "1", SMSType.OTPNumber)).ErrorCode);
+            // The failures are logged without the request address and its credentials.
+            string log = File.ReadAllText(LoggingTests.LogFile("ErroLog", DateTime.Now));
+            Assert.DoesNotContain("wrong-pass", log);
+            Assert.DoesNotContain(Settings.Get("SMS_PASSWORD"), log);
         }
 
         [Fact]

@@ -146,6 +146,9 @@ namespace Ethics.HelperModules.Tests
             Assert.Equal(new[] { 1, 4, 5 }, items);
             Assert.Equal(new[] { 1, 4, 5 }, items.Splice(0, 10));
             Assert.Empty(items);
+            items = Enumerable.Range(1, 10).ToList();
+            Assert.Equal(new[] { 6, 7, 8, 9, 10 }, items.Splice(5, 10));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, items);
         }
 
         [Fact]

@@ -26,6 +26,8 @@ namespace Ethics.HelperModules.ApiCallLogic
         HttpClient client = null;
         HttpResponseMessage response = null;
         HttpRequestMessage request = null;
+        // The check of a cached token that the constructor starts; SendRequest waits for it.
+        Task validation = null;
 
         #region Construction
         public AuthorizeAPI(ICallAPI obj) : base(obj)
@@ -45,18 +47,21 @@ namespace Ethics.HelperModules.ApiCallLogic
                     this.SendLogToProject("BaseAddress not found", LogType.Normal);
                     throw new Exception("BaseAddress not found");
                 }
-                // No login happens here; a token is obtained only through Login.
+                // No login happens here; a token is obtained through Login or by the first
+                // Authorize request.
                 this.InitHttpClient();
             }
             else
             {
-                // This is async void and not awaited: the constructor returns before the check
-                // finishes, and its errors are swallowed.
-                validateTokenIsValid();
+                // The constructor returns before the check finishes; SendRequest awaits it, so no
+                // request goes out with a token that the check is about to replace.
+                validation = validateTokenIsValid();
             }
         }
         private void InitHttpClient()
         {
+            // The client it replaces is disposed, so its connections are released.
+            client?.Dispose();
             client = new HttpClient();
             client.BaseAddress = new Uri(BaseAddress);
 
@@ -65,11 +70,12 @@ namespace Ethics.HelperModules.ApiCallLogic
         #endregion
 
         #region Exist bearer token validation 
-        private async void validateTokenIsValid()
+        private async Task validateTokenIsValid()
         {
             try
             {
                 InitHttpClient();
+                client.DefaultRequestHeaders.Add("Authorization", "Bearer " + bearerToken.access_token);
                 HttpResponseMessage result = await client.GetAsync("api/common/test");
                 if (result.StatusCode != HttpStatusCode.OK)
                 {
@@ -77,7 +83,10 @@ namespace Ethics.HelperModules.ApiCallLogic
                     bearerToken = await getAuthorizeToken(true);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                this.SendLogToProject(ex.Message, LogType.Error);
+            }
         }
         #endregion
 
@@ -170,6 +179,7 @@ namespace Ethics.HelperModules.ApiCallLogic
         {
             try
             {
+                if (validation != null) await validation;
                 // A fresh client per call keeps the Authorization header added below from piling
                 // up across calls.
                 this.InitHttpClient();
@@ -181,17 +191,20 @@ namespace Ethics.HelperModules.ApiCallLogic
                             return await ReturnAPIResponse(objReq);
                         case AuthType.Authorize:
                             {
-                                // An Authorize request without a token is not sent; the last
-                                // stored response is returned instead.
+                                // Without a token, one is taken by logging in; a request that still
+                                // has none is sent without it and gets the server's refusal.
+                                if (string.IsNullOrEmpty(bearerToken.access_token))
+                                    bearerToken = await getAuthorizeToken();
                                 if (!string.IsNullOrEmpty(bearerToken.access_token))
                                 {
                                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + bearerToken.access_token);
-                                    return await ReturnAPIResponse(objReq);
                                 }
-                            } break;
+                                return await ReturnAPIResponse(objReq);
+                            }
                     }
                 }
-                // Null until the generic SendRequest has stored a response.
+                // Null until the generic SendRequest has stored a response; reached only when the
+                // request fails ValidateParameter.
                 return this.response;
             }
             catch (Exception ex)

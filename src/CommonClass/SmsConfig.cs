@@ -2,6 +2,7 @@ using Ethics.HelperModules.Logging;
 using Ethics.HelperModules.ExtensionMethods;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -50,8 +51,9 @@ namespace Ethics.HelperModules.CommonClass
         {
             // QueryString is a composite format string whose placeholders map by position: {0}
             // user param name, {1} user name, {2} password param name, {3} password, {4} mobile
-            // number, {5} message text. A placeholder above {5} throws FormatException.
-            return string.Format(this.QueryString, this.UserParamValue, this.UserName, this.PasswordParamValue, this.Password, MobileNo, TextMessage);
+            // number, {5} message text. A placeholder above {5} throws FormatException. The values
+            // are URL-encoded, so a "&" or "%" in them stays part of the value.
+            return string.Format(this.QueryString, this.UserParamValue, WebUtility.UrlEncode(this.UserName), this.PasswordParamValue, WebUtility.UrlEncode(this.Password), WebUtility.UrlEncode(MobileNo), WebUtility.UrlEncode(TextMessage));
         }
 
         public string GeneratePassword(int pwdLength, SMSType typeOfRequest)
@@ -101,6 +103,9 @@ namespace Ethics.HelperModules.CommonClass
                 // The request URL is ApiURL with the formatted query string appended directly, so
                 // ApiURL must already end with whatever separator the gateway expects.
                 HttpResponseMessage response = await client.GetAsync(string.Format("{0}{1}", this.ApiURL, this.GetQueryStringOfAPI(MobileNo, messageText)));
+                // The request address holds the gateway credentials and the code, so it is left
+                // out of the response that is logged below.
+                response.RequestMessage = null;
                 if (response.IsSuccessStatusCode)
                 {
                     string products = response.Content.ReadAsStringAsync().Result;

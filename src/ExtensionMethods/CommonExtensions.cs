@@ -19,7 +19,7 @@ namespace Ethics.HelperModules.ExtensionMethods
         /// longer text passes.
         /// </summary>
         public static String Phone = @"\+?\d[\d -]{8,12}\d";
-        public static String Email = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+        public static String Email = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
         /// <summary>
         /// Fifteen characters: 2 digits, 5 capitals, 4 digits, 1 capital, 1 character from 1-9 or
         /// A-Z, a literal "Z", then one digit or capital.
@@ -109,16 +109,16 @@ namespace Ethics.HelperModules.ExtensionMethods
             }
         }
         /// <summary>
-        /// Removes the taken items from source and returns them. When source has fewer than size
-        /// items the whole list is cleared, whatever start is.
+        /// Removes the taken items from source and returns them. When fewer than size items follow
+        /// start, only those are taken and removed.
         /// </summary>
         public static List<T> Splice<T>(this List<T> source,int start, int size)
         {
             List<T> newList = source.Skip(start).Take(size).ToList();
-            if (source.Count >= size)
+            if (source.Count >= start + size)
                 source.RemoveRange(start, size);
             else
-                source.Clear();
+                source.RemoveRange(start, newList.Count);
             return newList;
         }
     }

@@ -13,7 +13,7 @@ namespace Ethics.HelperModules.ExtensionMethods
 {
     /// <summary>
     /// reqdet places token inside req at half the combined length minus one, e.g. req of 10 and
-    /// token of 6 inserts at index 7; UserSendRequest takes it apart again.
+    /// token of 6 inserts at index 7; UserSendRequest takes a 10-character token apart again.
     /// </summary>
     public class UserRequest
     {
@@ -54,7 +54,7 @@ namespace Ethics.HelperModules.ExtensionMethods
         /// </summary>
         public static string ToConvertHash256(string input)
         {
-            HashAlgorithm shaM = new SHA256CryptoServiceProvider();
+            using HashAlgorithm shaM = new SHA256CryptoServiceProvider();
             byte[] hash = Encoding.UTF8.GetBytes(input);
             byte[] hashed = shaM.ComputeHash(hash);
 
@@ -62,7 +62,7 @@ namespace Ethics.HelperModules.ExtensionMethods
         }
         public static string ToConvertHash512(string input)
         {
-            HashAlgorithm shaM = new SHA512CryptoServiceProvider();
+            using HashAlgorithm shaM = new SHA512CryptoServiceProvider();
             byte[] hash = Encoding.UTF8.GetBytes(input);
             byte[] hashed = shaM.ComputeHash(hash);
 
@@ -185,8 +185,9 @@ namespace Ethics.HelperModules.ExtensionMethods
         }
     }
     /// <summary>
-    /// Takes out up to 10 characters starting at half the length minus one as token and leaves the
-    /// rest as req; a string of length 1 gives a negative start and throws.
+    /// Takes out the 10-character token starting at half the length minus one (fewer where the
+    /// string ends first) and leaves the rest as req; a string of length 1 gives a negative start
+    /// and throws. A token of another length can't be told from the string alone.
     /// </summary>
     public class UserSendRequest
     {
@@ -195,7 +196,7 @@ namespace Ethics.HelperModules.ExtensionMethods
             if (!string.IsNullOrEmpty(str))
             {
                 var startLength = ((str.Length / 2) - 1);
-                var LowLength = startLength > 10 ? 10 : startLength;
+                var LowLength = Math.Min(10, str.Length - startLength);
                 var extractCode = str.Substring(startLength,LowLength);
                 var tempString = str.ToCharArray().ToList<char>();
                 tempString.RemoveRange(startLength,LowLength);

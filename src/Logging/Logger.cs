@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -31,6 +32,7 @@ namespace Ethics.HelperModules.Logging
         /// </summary>
         static bool IsJsonLog = true;
 
+        [ThreadStatic]
         private static LogModel _log;
 
         /// <summary>
@@ -52,8 +54,8 @@ namespace Ethics.HelperModules.Logging
         }
 
         /// <summary>
-        /// One shared LogModel is created lazily and reused by every JSON entry, so each bindData
-        /// call clears and overwrites the previous entry's fields.
+        /// One LogModel per thread is created lazily and reused by that thread's JSON entries, so
+        /// each bindData call clears and overwrites the previous entry's fields.
         /// </summary>
         internal static LogModel jsonLog
         {
@@ -109,8 +111,8 @@ namespace Ethics.HelperModules.Logging
         }
 
         /// <summary>
-        /// Builds a plain-text block, not JSON, even when IsJsonLog is set; such an entry cannot be
-        /// read back by the JSON upload.
+        /// Builds a plain-text block; when IsJsonLog is set it becomes the message of one JSON entry,
+        /// so the day's file can still be read back by the JSON upload.
         /// </summary>
         private static String ParseDbEntitySqlError(DbEntityValidationException ex)
         {
@@ -127,43 +129,48 @@ namespace Ethics.HelperModules.Logging
             // Time is written as day/month/year so it reads the same whatever the machine's
             // culture.
             sb.AppendLine("  Time\t\t: " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
-            return sb.ToString();
+            return IsJsonLog ? jsonLog.bindData(sb.ToString(), null) : sb.ToString();
         }
 
         /// <summary>
-        /// The writer, flag and path are static and shared by all callers of WriteErrorLog.
+        /// The writer, flag and path are static and shared by all callers of WriteErrorLog, which
+        /// take turns through writeLock.
         /// </summary>
         private static StreamWriter sw = null;
         private static String strLogFilePath = string.Empty;
         private static bool bReturn = false;
+        private static readonly object writeLock = new object();
         private static Boolean WriteErrorLog(String strPathName, String Error)
         {
-            // bReturn stops a second write from starting while one is in progress; a call that
-            // finds it set writes nothing but still returns true.
-            if (!bReturn)
+            // A second write waits for the one in progress, so no entry is dropped.
+            lock (writeLock)
             {
-                bReturn = true;
-                try
+                if (!bReturn)
                 {
-                    sw = new StreamWriter(strPathName, true);
-                    sw.WriteLine(Error);
-                    // In JSON mode the separator is a comma line, so the file holds objects joined
-                    // by commas with no enclosing brackets; readers must add "[" and "]".
-                    sw.WriteLine(IsJsonLog? ",":"^^-------------------------------------------------------------------^^");
-                    sw.Flush();
-                    sw.Close();
-                }
-                catch (Exception ex)
-                {
-                    bReturn = false;
-                }
-                finally
-                {
-                    // The flag is cleared in finally so a failed write never blocks later writes.
-                    bReturn = false;
+                    bReturn = true;
+                    try
+                    {
+                        sw = new StreamWriter(strPathName, true);
+                        sw.WriteLine(Error);
+                        // In JSON mode the separator is a comma line, so the file holds objects joined
+                        // by commas with no enclosing brackets; readers must add "[" and "]".
+                        sw.WriteLine(IsJsonLog? ",":"^^-------------------------------------------------------------------^^");
+                        sw.Flush();
+                        sw.Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        bReturn = false;
+                        return false;
+                    }
+                    finally
+                    {
+                        // The flag is cleared in finally so a failed write never blocks later writes.
+                        bReturn = false;
+                    }
                 }
             }
-            // Returns true whether or not the entry reached the file.
+            // Returns false only when the entry did not reach the file.
             return true;
         }
 
@@ -204,8 +211,8 @@ namespace Ethics.HelperModules.Logging
         }
 
         /// <summary>
-        /// File name joins day, month and year with no padding or separators, e.g. 5 Nov 2023 gives
-        /// "ErroLog_5112023.txt"; prevDt lets the uploader build the previous day's name.
+        /// File name joins two-digit day, two-digit month and year, e.g. 5 Nov 2023 gives
+        /// "ErroLog_05112023.txt"; prevDt lets the uploader build the previous day's name.
         /// </summary>
         internal static string GetLogFilePath(LogType Type,DateTime? prevDt=null)
         {
@@ -214,14 +221,14 @@ namespace Ethics.HelperModules.Logging
                 DateTime currentDt = DateTime.Now;
                 if (prevDt != null && prevDt.HasValue) currentDt= prevDt.Value;
                 // Types without their own case, including plain messages, go to the "Log_" file.
-                String strPath = baseDir + '\\' +"Log_"+ currentDt.Day + currentDt.Month + currentDt.Year + ".txt";
+                String strPath = baseDir + '\\' +"Log_"+ currentDt.ToString("ddMMyyyy", CultureInfo.InvariantCulture) + ".txt";
                 switch (Type)
                 {
                     case LogType.Error:
-                        strPath = baseDir + '\\' + "ErroLog_" + currentDt.Day + currentDt.Month + currentDt.Year + ".txt";
+                        strPath = baseDir + '\\' + "ErroLog_" + currentDt.ToString("ddMMyyyy", CultureInfo.InvariantCulture) + ".txt";
                         break;
                     case LogType.SqlError:
-                        strPath = baseDir + '\\' +"SqlErrorLog_"+ currentDt.Day + currentDt.Month + currentDt.Year + ".txt";
+                        strPath = baseDir + '\\' +"SqlErrorLog_"+ currentDt.ToString("ddMMyyyy", CultureInfo.InvariantCulture) + ".txt";
                         break;
                 }
                 // Creates the folder and an empty file when missing; returns an empty string on
@@ -339,8 +346,8 @@ namespace Ethics.HelperModules.Logging
         internal string bindData(Exception ex)
         {
             clearData();
-            // SQL details are copied before the common fields, and priority is then overwritten to
-            // "medium" for every exception.
+            // SQL details are copied before the common fields; a SqlException keeps priority
+            // "high", every other exception gets "medium".
             if (ex is SqlException)
             {
                 SqlException sqlEx = (SqlException)ex;
@@ -353,9 +360,9 @@ namespace Ethics.HelperModules.Logging
             }
             this.source = ex.Source;
             this.message = ex.Message;
-            // Stack trace is required here; an exception that was never thrown has none.
-            this.stack_trace = ex.StackTrace.ToString().Trim();
-            this.priority = "medium";
+            // An exception that was never thrown has no stack trace and gets an empty one.
+            this.stack_trace = (ex.StackTrace ?? string.Empty).Trim();
+            if (string.IsNullOrEmpty(this.priority)) this.priority = "medium";
             return this.ToSerialize();
         }
         public string bindData(string message, StackFrame stackFrame)
@@ -457,17 +464,18 @@ namespace Ethics.HelperModules.Logging
             loginRequest.@params.password = sendInfo.ApiPassword;
             var request = new HttpRequestMessage(HttpMethod.Post, sendInfo.BaseAddress + "session/authenticate");
             request.Content = new StringContent(loginRequest.ToSerialize(), Encoding.UTF8, "application/json");
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.BaseAddress = new Uri(sendInfo.BaseAddress + "session/authenticate");
 
-            HttpResponseMessage response = client.SendAsync(request).Result;
+            using HttpResponseMessage response = client.SendAsync(request).Result;
             AuthResponse authRes = null;
             if (response.IsSuccessStatusCode)
             {
                 string res = response.Content.ReadAsStringAsync().Result;
                 authRes = JsonConvert.DeserializeObject<AuthResponse>(res);
             }
-            if (authRes != null)
+            // A refused login can come back with a success status, an error and no result.
+            if (authRes?.result?.cache_hashes != null)
             {
                  var req = new ErrorRequsetModel();
 
@@ -478,7 +486,7 @@ namespace Ethics.HelperModules.Logging
                  // auth response.
                  requestContent.Headers.Add("session_id", authRes.result.cache_hashes.load_menus);
 
-                 HttpResponseMessage secondReponse = client.PostAsync(sendInfo.BaseAddress + "dataset/call_kw", requestContent).Result;
+                 using HttpResponseMessage secondReponse = client.PostAsync(sendInfo.BaseAddress + "dataset/call_kw", requestContent).Result;
                 if (secondReponse.IsSuccessStatusCode)
                 {
                     string str = secondReponse.Content.ReadAsStringAsync().Result;

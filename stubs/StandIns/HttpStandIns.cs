@@ -1,8 +1,10 @@
 // HTTP stand-ins: not the real services. One HttpListener on 127.0.0.1 at HTTP_PORT serves
-// - the token API that AuthorizeAPI talks to (api/token, api/common/test, api/public/..., api/...),
+// - the token API that AuthorizeAPI talks to (api/token, api/public/..., and api/... such as
+//   api/common/test with a token it issued),
 // - the SMS gateway that SMSApiConfig calls (sms/send),
 // - the error-log collector that SendErrorLog.SendErrorLogToApi calls (session/authenticate,
-//   dataset/call_kw), which appends the entries it receives to LOG_FILE.
+//   dataset/call_kw), which appends the entries it receives to LOG_FILE. Like a JSON-RPC server it
+//   answers a refused login with status 200 and an "error" in place of "result".
 // Accounts come from stubs/settings.env; tokens and session ids are new random values each time.
 using System.Collections.Concurrent;
 using System.Net;
@@ -49,7 +51,6 @@ namespace StandIns
             (int status, string json) = path switch
             {
                 "api/token" when request.HttpMethod == "POST" => Token(body),
-                "api/common/test" => (200, "{}"),
                 "sms/send" => Sms(request),
                 "session/authenticate" when request.HttpMethod == "POST" => Authenticate(body),
                 "dataset/call_kw" when request.HttpMethod == "POST" => CallKw(request, body),
@@ -108,7 +109,7 @@ namespace StandIns
         {
             var p = JsonNode.Parse(body)?["params"];
             if ((string)p?["db"] != Program.Get("LOG_DB") || (string)p?["login"] != Program.Get("LOG_USER") || (string)p?["password"] != Program.Get("LOG_PASSWORD"))
-                return (401, "{\"error\": \"access denied\"}");
+                return (200, "{\"jsonrpc\": \"2.0\", \"error\": {\"code\": 200, \"message\": \"Access Denied\"}}");
             string session = NewId();
             sessions[session] = true;
             return (200, new JsonObject { ["jsonrpc"] = "2.0", ["result"] = new JsonObject { ["cache_hashes"] = new JsonObject { ["load_menus"] = session } } }.ToJsonString());
