@@ -30,7 +30,14 @@ namespace Ethics.HelperModules.Tests
         public MySqlDataReader Reader(string name) => DbSqlReader(spName, Name(name));
         public object Count(string name) => DbExecuteScalar("item_count", Name(name));
         public long CountOf(string name) => DbExecuteScalar<long>("item_count", Name(name));
-        public Task<long> CountAsync(string name) => DbExecuteScalarAsync<long>("item_count", Name(name));
+        public Task<int> CountAsync(string name) => DbExecuteScalarAsync<int>("item_count", Name(name));
+        public int CountAsInt(string name) => DbExecuteScalar<int>("item_count", Name(name));
+        public int MaxQty(string name) => DbExecuteScalar<int>("SELECT MAX(qty) FROM item WHERE name LIKE @p_name", Name(name), false, CommandType.Text);
+        // The second insert fails, after the first has been written.
+        const string HalfAdd = "INSERT INTO item (name, qty) VALUES (@p_name, 1); INSERT INTO item (name, qty) VALUES (NULL, 2)";
+        public int AddHalf(string name) => DbExecuteNonQuery(HalfAdd, Name(name), true, CommandType.Text);
+        public Task<int> AddHalfAsync(string name) => DbExecuteNonQueryAsync(HalfAdd, Name(name), true, CommandType.Text);
+        public object AddHalfScalar(string name) => DbExecuteScalar(HalfAdd, Name(name), true, CommandType.Text);
         public int Add(string name, int? qty, bool transactionOn) => DbExecuteNonQuery("item_add", Item(name, qty), transactionOn);
         public Task<int> AddAsync(string name, int? qty, bool transactionOn) => DbExecuteNonQueryAsync("item_add", Item(name, qty), transactionOn);
         public int Rename(string from, string to) => DbExecuteNonQuery("UPDATE item SET name = @to WHERE name = @from",
@@ -74,12 +81,14 @@ namespace Ethics.HelperModules.Tests
                 }
                 Assert.Equal(2L, repo.Count(prefix + "%"));
                 Assert.Equal(1L, repo.CountOf(prefix + "ink2"));
-                Assert.Equal(0L, await repo.CountAsync(prefix + "ink"));
+                Assert.Equal(0, await repo.CountAsync(prefix + "ink"));
+                Assert.Equal(2, repo.CountAsInt(prefix + "%"));
+                Assert.Equal(0, repo.MaxQty(prefix + "none"));
             }
         }
 
         [Fact]
-        public void Transaction_RollBackDropsAndCommitKeepsWrites()
+        public async Task Transaction_RollBackDropsAndCommitKeepsWrites()
         {
             using (var repo = new ItemRepository())
             {
@@ -98,6 +107,15 @@ namespace Ethics.HelperModules.Tests
             }
             using (var repo = new ItemRepository())
                 Assert.Equal(2L, repo.CountOf(prefix + "%"));
+
+            // A statement that fails halfway in its own transaction keeps none of its writes.
+            using (var repo = new ItemRepository())
+            {
+                Assert.Throws<MySqlException>(() => repo.AddHalf(prefix + "h"));
+                await Assert.ThrowsAsync<MySqlException>(() => repo.AddHalfAsync(prefix + "h"));
+                Assert.Throws<MySqlException>(() => repo.AddHalfScalar(prefix + "h"));
+                Assert.Equal(0L, repo.CountOf(prefix + "h"));
+            }
         }
 
         [Fact]

@@ -36,6 +36,9 @@ namespace Ethics.HelperModules.Tests
             Assert.False(wrong.IsConnectionValid(wrong.ConStr));
             var logged = new SendErrorLog(LoggingTests.LogFile("ErroLog", DateTime.Now)).GetJsonObject("S1", "C1").Single();
             Assert.Equal(($"Login failed for user '{Settings.Get("DB_USER")}'.", "18456", "127.0.0.1," + Settings.Get("TDS_PORT")), (logged.message, logged.error_code, logged.server));
+            // No connection file gives an empty connection string, which is not valid either.
+            var missing = new ReadConnectionString(Path.Combine(dir, "none"));
+            Assert.False(missing.IsConnectionValid(missing.ConStr));
         }
 
         [Fact]

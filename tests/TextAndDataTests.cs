@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Ethics.HelperModules.Barcode;
@@ -90,9 +91,9 @@ namespace Ethics.HelperModules.Tests
             Assert.Equal(SqlDbType.Int, ((object)null).ToSqlParameter("@n", SqlDbType.Int).SqlDbType);
             Assert.Equal(DBNull.Value, ((object)null).ToSqlParameter("@n").Value);
 
-            var list = new OrderParams { Name = "Pen", Qty = 2, Note = "x", NewId = 0 }.ToSqlParameterList();
+            var list = new OrderParams { Name = "Pen", Qty = 2, Note = "x" }.ToSqlParameterList();
             Assert.Equal(new[] { "@OrderName", "@Qty", "@NewId" }, list.Select(x => x.ParameterName));
-            Assert.Equal(ParameterDirection.Output, list[2].Direction);
+            Assert.Equal((ParameterDirection.Output, SqlDbType.Int), (list[2].Direction, list[2].SqlDbType));
 
             var my = ((object)null).ToMySqlParameter("qty");
             Assert.Equal(("@qty", (object)DBNull.Value), (my.ParameterName, my.Value));
@@ -103,6 +104,17 @@ namespace Ethics.HelperModules.Tests
             Assert.Equal(new[] { "OrderName", "Qty" }, dapper.ParameterNames);
             Assert.Equal("O'Brien", dapper.Get<string>("OrderName"));
             Assert.Equal("sp_Order @OrderName='O''Brien',@Qty=3", order.ToDapperInlineStoreProcString("sp_Order"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("sp_Price @Price=12.5,@On='2026-12-14T09:30:00.000',@Active=1",
+                    new { Price = 12.5m, On = new DateTime(2026, 12, 14, 9, 30, 0), Active = true }.ToDapperInlineStoreProcString("sp_Price"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var log = new SyncLog(SyncDirection.CPOS_TO_POS) { StoreId = 4, StoreCode = "S4" };
             Assert.Equal(SyncDirection.CPOS_TO_POS, log.SyncDirection);
@@ -174,6 +186,8 @@ namespace Ethics.HelperModules.Tests
             Assert.Equal(typeof(List<SyncRow>), logic.GetGenericListType);
             Assert.Equal("", new SyncLogic.SyncLogic(new SyncSqlConfiguration()).GetXmlSerializeString(new List<SyncRow>()));
             Assert.Throws<Exception>(() => new SyncLogic.SyncLogic(null).GetGenericListType);
+            Assert.Equal("", new SyncLogic.SyncLogic(new SyncSqlConfiguration { JsonAliasName = "No.Such.Row" }).GetXmlSerializeString(new List<SyncRow>()));
+            Assert.Equal(("", ""), (new SyncSqlConfiguration().POS_SPName, new SyncSqlConfiguration().CPOS_SPName));
 
             var data = new SyncData(config) { RecordCount = 25, PageNumber = 0 };
             Assert.Equal((2, 8, 1, 3), (data.SyncId, data.StoreId, data.PageNumber, data.TotalPages));

@@ -62,7 +62,7 @@ namespace Ethics.HelperModules.ChangeTracking
                     string newVal = "";
                     // Date properties, including nullable ones, are compared by date only, so a
                     // change in time of day alone is not logged.
-                    if (oldProperty.PropertyType.FullName.IndexOf("DateTime") != -1 || oldProperty.GetType()==typeof(DateTime))
+                    if ((Nullable.GetUnderlyingType(oldProperty.PropertyType) ?? oldProperty.PropertyType) == typeof(DateTime))
                     {
                         if (oldProperty.GetValue(oldEntry)!=null)
                         {

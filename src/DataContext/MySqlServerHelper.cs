@@ -261,15 +261,17 @@ namespace Ethics.HelperModules.DataContext
 
                 return await sqlcmd.ExecuteNonQueryAsync();
             }
-            catch (System.Data.SqlClient.SqlException ex)
+            catch (Exception)
             {
-                throw ex;
-
+                // A failed statement rolls its transaction back, so finally commits nothing.
+                UpdateTransaction(SetTransactionOn, true);
+                SetTransactionOn = false;
+                throw;
             }
             finally
             {
-                // Runs on success and on failure alike, so with SetTransactionOn the transaction
-                // is committed in both cases and then cleared.
+                // With SetTransactionOn the transaction of a statement that succeeded is committed;
+                // either way it is then cleared.
                 UpdateTransaction(SetTransactionOn);
             }
         }
@@ -299,10 +301,12 @@ namespace Ethics.HelperModules.DataContext
 
                 return sqlcmd.ExecuteNonQuery();
             }
-            catch (System.Data.SqlClient.SqlException ex)
+            catch (Exception)
             {
-                throw ex;
-
+                // A failed statement rolls its transaction back, so finally commits nothing.
+                UpdateTransaction(SetTransactionOn, true);
+                SetTransactionOn = false;
+                throw;
             }
             finally
             {
@@ -329,10 +333,12 @@ namespace Ethics.HelperModules.DataContext
 
                 return returnObj;
             }
-            catch (System.Data.SqlClient.SqlException ex)
+            catch (Exception)
             {
-                throw ex;
-
+                // A failed statement rolls its transaction back, so finally commits nothing.
+                UpdateTransaction(SetTransactionOn, true);
+                SetTransactionOn = false;
+                throw;
             }
             finally
             {
@@ -356,17 +362,19 @@ namespace Ethics.HelperModules.DataContext
                 }
 
                 object _x = sqlcmd.ExecuteScalar();
-                // A DBNull or null result, or a value of another boxed type (e.g. long for T =
-                // int), throws InvalidCastException here, since unboxing needs the exact type.
-                returnObj = (T)_x;
+                // A value of another type (e.g. long for T = int) is converted; DBNull or null
+                // gives default(T).
+                returnObj = (_x == null || _x == DBNull.Value) ? (T?)null : (T)Convert.ChangeType(_x, typeof(T));
 
-                return returnObj.Value;
+                return returnObj.GetValueOrDefault();
 
             }
-            catch (System.Data.SqlClient.SqlException ex)
+            catch (Exception)
             {
-                throw ex;
-
+                // A failed statement rolls its transaction back, so finally commits nothing.
+                UpdateTransaction(SetTransactionOn, true);
+                SetTransactionOn = false;
+                throw;
             }
             finally
             {
@@ -385,15 +393,17 @@ namespace Ethics.HelperModules.DataContext
                 if (SetTransactionOn) sqlcmd.Transaction = GetTransaction;
 
                 var x = await sqlcmd.ExecuteScalarAsync();
-                // Unboxing needs the exact type, as in the synchronous version.
-                T? returObj = (T)x;
+                // Converted as in the synchronous version.
+                T? returObj = (x == null || x == DBNull.Value) ? (T?)null : (T)Convert.ChangeType(x, typeof(T));
 
-                return returObj.Value;
+                return returObj.GetValueOrDefault();
             }
-            catch (System.Data.SqlClient.SqlException ex)
+            catch (Exception)
             {
-                throw ex;
-
+                // A failed statement rolls its transaction back, so finally commits nothing.
+                UpdateTransaction(SetTransactionOn, true);
+                SetTransactionOn = false;
+                throw;
             }
             finally { UpdateTransaction(SetTransactionOn); }
         }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -99,9 +100,19 @@ public class PrepareDapperParameterList : IDisposable
         {
             valueString = string.Format("@{0}='{1}'", PropName, ((string)objValue).Replace("'", "''"));
         }
+        else if (objValue is DateTime)
+        {
+            // Dates are quoted in ISO form and numbers use the invariant culture, so the string
+            // reads the same on every machine.
+            valueString = string.Format(CultureInfo.InvariantCulture, "@{0}='{1:yyyy-MM-ddTHH:mm:ss.fff}'", PropName, objValue);
+        }
+        else if (objValue is bool)
+        {
+            valueString = string.Format("@{0}={1}", PropName, (bool)objValue ? 1 : 0);
+        }
         else
         {
-            valueString = string.Format("@{0}={1}", PropName, objValue);
+            valueString = string.Format(CultureInfo.InvariantCulture, "@{0}={1}", PropName, objValue);
         }
 
         return valueString;
@@ -125,7 +136,8 @@ public class PrepareSqlParameterList : IDisposable
             foreach (var pro in ignoreSQlParamProp)
             {
 
-                if (pro.GetValue(objModel) != null || (pro.GetValue(objModel) != null && pro.GetValue(objModel).GetType() == typeof(string) && !string.IsNullOrEmpty((string)pro.GetValue(objModel))))
+                // An output property is sent even while its value is still null.
+                if (pro.GetValue(objModel) != null || Attribute.IsDefined(pro, typeof(OutputSqlParameterAttribute)) || (pro.GetValue(objModel) != null && pro.GetValue(objModel).GetType() == typeof(string) && !string.IsNullOrEmpty((string)pro.GetValue(objModel))))
                 {
                     string parameterName = string.Format("@{0}", pro.Name);
                     var SqlParameterNameAttribute = pro.GetCustomAttributes(typeof(SqlParameterNameAttribute), false);
@@ -142,6 +154,15 @@ public class PrepareSqlParameterList : IDisposable
                     if (outputAttribute.Length > 0)
                     {
                         parameter.Direction = (outputAttribute[0] as OutputSqlParameterAttribute).ParamDirection;
+                        if (parameter.Value == null)
+                        {
+                            // With no value the SQL type comes from the property's type (text as
+                            // nvarchar(max)), and DBNull is sent.
+                            Type valueType = Nullable.GetUnderlyingType(pro.PropertyType) ?? pro.PropertyType;
+                            if (valueType.IsValueType) parameter.SqlDbType = new SqlParameter(parameterName, Activator.CreateInstance(valueType)).SqlDbType;
+                            else parameter.Size = -1;
+                            parameter.Value = DBNull.Value;
+                        }
                     }
                       
                     sqlParam.Add(parameter);

@@ -122,10 +122,12 @@ namespace Ethics.HelperModules.DataContext
 
                 return sqlcmd.ExecuteNonQuery();
             }
-            catch (SqlException ex)
+            catch (Exception)
             {
-                throw ex;
-
+                // A failed statement rolls its transaction back, so finally commits nothing.
+                UpdateTransaction(SetTransactionOn, true);
+                SetTransactionOn = false;
+                throw;
             }
             finally
             {

@@ -101,8 +101,9 @@ namespace Ethics.HelperModules.ReadConnection
                 }
                 return true;
             }
-            catch (SqlException ex)
+            catch (Exception ex)
             {
+                // Any failure, an empty or malformed connection string included, means not valid.
                 Logger.Log(ex, LogType.Error);
                 return false;
             }

@@ -34,7 +34,7 @@ namespace Ethics.HelperModules.SchedulerLogic
                                 var dateTime = DateTime.Now;
                                 while (retDt == null)
                                 {
-                                    IEnumerable<string> days = DaysInWeek(dateTime.Year, dateTime.Month, GetWeekNumber(dateTime, Convert.ToInt32(objSch.SchReccursEvery)), intDays).ToList();
+                                    IEnumerable<string> days = DaysInWeek(dateTime.Year, dateTime.Month, GetWeekNumber(dateTime, Convert.ToInt32(objSch.SchReccursEvery ?? 1)), intDays).ToList();
                                     if (days.Any())
                                     {
                                         retDt = DateTime.ParseExact(days.First(), "dd-MM-yyyy", CultureInfo.InvariantCulture);
@@ -56,11 +56,12 @@ namespace Ethics.HelperModules.SchedulerLogic
                                 if (objSch.SchMonthDayReccur > 0 && objSch.SchMonthDayOfEvery > 0)
                                 {
                                     retDt = DateTime.Now.AddMonths((int)objSch.SchMonthDayOfEvery);
-                                    retDt = new DateTime(retDt.Value.Year, retDt.Value.Month, (int)objSch.SchMonthDayReccur);
+                                    // A day past the month's end, e.g. 31 in February, gives its last day.
+                                    retDt = new DateTime(retDt.Value.Year, retDt.Value.Month, Math.Min((int)objSch.SchMonthDayReccur, DateTime.DaysInMonth(retDt.Value.Year, retDt.Value.Month)));
                                 }
                                 if (objSch.SchMonthTheWeek > 0 && objSch.SchMonthTheDay > 0 && retDt == null)
                                 {
-                                    var dt = DateTime.Now.AddMonths((int)objSch.SchMonthTheEvery);
+                                    var dt = DateTime.Now.AddMonths((int)(objSch.SchMonthTheEvery ?? 1));
                                     IEnumerable<string> days = DaysInWeek(dt.Year, dt.Month, (int)objSch.SchMonthTheWeek, new int[] { (int)objSch.SchMonthTheDay }).ToList();
                                     if (days.Any())
                                     {
@@ -111,7 +112,8 @@ namespace Ethics.HelperModules.SchedulerLogic
         public static int GetWeekNumber(this DateTime date, int SchEvery)
         {
             int count = 0;
-            var increment = ((int)date.Day + ((int)date.DayOfWeek)) / 7 + 1;
+            // Week of the month, weeks starting on Sunday as in DaysInWeek.
+            var increment = ((int)date.Day - 1 + ((int)new DateTime(date.Year, date.Month, 1).DayOfWeek)) / 7 + 1;
             int? intret;
             intret = null;
             var i = increment;

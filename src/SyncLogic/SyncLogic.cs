@@ -26,7 +26,10 @@ namespace Ethics.HelperModules.SyncLogic
 
             if (syncConfig != null && !string.IsNullOrEmpty(syncConfig.JsonAliasName))
             {
-                serializer = new XmlSerializer(GetGenericListType);
+                // An alias that names no type has been logged by GetGenericListType and gives no
+                // serializer.
+                Type listType = GetGenericListType;
+                if (listType != null) serializer = new XmlSerializer(listType);
 
             }
             else

@@ -34,7 +34,7 @@ namespace Ethics.HelperModules.SyncLogic
         
         public string POS_SPName {
             get {
-                return Convert.ToString(_pos_SPName).Trim();
+                return (_pos_SPName ?? string.Empty).Trim();
             }
             set {
                 _pos_SPName = value;
@@ -47,7 +47,7 @@ namespace Ethics.HelperModules.SyncLogic
         public string TableName { get; set; }
         public string CPOS_SPName {
             get {
-                return Convert.ToString(_cpos_SPName).Trim();
+                return (_cpos_SPName ?? string.Empty).Trim();
             }
             set {
                 _cpos_SPName = value;

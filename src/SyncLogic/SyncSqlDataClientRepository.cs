@@ -36,7 +36,7 @@ namespace Ethics.HelperModules.SyncLogic
                         int i = 1;
                         foreach (var item in syncConfig.JsonAliasName.Split(','))
                         {
-                            if (ds.Tables[i] != null)
+                            if (i < ds.Tables.Count)
                             {
                                 ds.Tables[i].TableName = item;
                                 finalDataSet.Tables.Add(ds.Tables[i].Copy());
