@@ -33,7 +33,6 @@ namespace Ethics.HelperModules.Barcode
         List<BarcodeEntities> lstBarcodeEntities;
         public BarcodeGenerationLogic(List<BarcodeEntities> lstdata)
         {
-            lstBarcodeEntities = new List<BarcodeEntities>();
             lstBarcodeEntities = lstdata;
         }
         /// <summary>
@@ -49,7 +48,6 @@ namespace Ethics.HelperModules.Barcode
                 BarcodeBoxPatternDetail objBarcodeBoxPatternDetail = null;
                 for (int index = 0; index < lstBarcodeBoxPatternDetail.Count; index++)
                 {
-                    objBarcodeBoxPatternDetail = new BarcodeBoxPatternDetail();
                     objBarcodeBoxPatternDetail = lstBarcodeBoxPatternDetail[index];
                     // Pattern rows whose EntityId has no matching entity are skipped, so they add
                     // to neither the barcode nor the label.

@@ -63,9 +63,9 @@ namespace Ethics.HelperModules.CommonClass
                 case SMSType.OTPNumber:
                     // pwdLength is used only for one-time codes; passwords are always 8 characters
                     // long.
-                    return PasswordUtility.GenerateOTPRandomNo(pwdLength).ToString();
+                    return PasswordUtility.GenerateOTPRandomNo(pwdLength);
                 case SMSType.Password:
-                    return PasswordUtility.GetUniqueKey(8).ToString();
+                    return PasswordUtility.GetUniqueKey(8);
             }
             // Any other request type yields an empty string rather than an exception.
             return string.Empty;

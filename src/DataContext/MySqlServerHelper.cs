@@ -15,7 +15,6 @@ namespace Ethics.HelperModules.DataContext
     public abstract class MySqlServerHelper : IDisposable
     {
         private MySqlTransaction transDb;
-        private int myVar;
         private MySqlConnection _con = null;
 
         public string spName = string.Empty;
@@ -318,8 +317,6 @@ namespace Ethics.HelperModules.DataContext
         {
             try
             {
-                object returnObj;
-
                 sqlcmd.CommandText = commandText;
                 sqlcmd.CommandType = cmd;
                 AddParameter(param);
@@ -329,9 +326,7 @@ namespace Ethics.HelperModules.DataContext
                     sqlcmd.Transaction = GetTransaction;
                 }
 
-                returnObj = sqlcmd.ExecuteScalar();
-
-                return returnObj;
+                return sqlcmd.ExecuteScalar();
             }
             catch (Exception)
             {

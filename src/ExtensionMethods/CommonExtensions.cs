@@ -81,8 +81,7 @@ namespace Ethics.HelperModules.ExtensionMethods
         {
             try
             {
-                T ty = new T();
-                Type type = ty.GetType();
+                Type type = typeof(T);
                 List<T> list = new List<T>();
 
                 foreach (var row in table.Rows.Cast<DataRow>())

@@ -26,11 +26,9 @@ namespace Ethics.HelperModules.ExtensionMethods
                 if (!string.IsNullOrEmpty(req) && !String.IsNullOrEmpty(token))
                 {
                     //regular check of substring ->position should be half
-                    var reqtemp = req;
                     var tempTotal = req + token;
                     var startLength = ((tempTotal.Length / 2) - 1);
-                    var out2 = reqtemp.Insert(startLength, token);
-                    return out2;
+                    return req.Insert(startLength, token);
                 }
 
                 return "";

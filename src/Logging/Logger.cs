@@ -415,19 +415,15 @@ namespace Ethics.HelperModules.Logging
         }
         public List<LogModel> GetJsonObject(string store_code,string client_code)
         {
-            List<LogModel> resultList = new List<LogModel>();
             // The file holds comma-separated objects; wrapping it in brackets turns it into one
             // JSON array.
             string jsonString = "["+File.ReadAllText(lastDayFile.FullName)+"]";
-            resultList =this.processLogModel(JsonConvert.DeserializeObject<List<LogModel>>(jsonString),store_code,client_code);
-            return resultList;
+            return this.processLogModel(JsonConvert.DeserializeObject<List<LogModel>>(jsonString),store_code,client_code);
         }
         public List<LogModel> GetListByPath(FileInfo path, string store_code, string client_code)
         {
-            List<LogModel> resultList = new List<LogModel>();
             string jsonString = "[" + File.ReadAllText(path.FullName) + "]";
-            resultList = this.processLogModel(JsonConvert.DeserializeObject<List<LogModel>>(jsonString), store_code, client_code);
-            return resultList;
+            return this.processLogModel(JsonConvert.DeserializeObject<List<LogModel>>(jsonString), store_code, client_code);
         }
         /// <summary>
         /// Keeps the first entry for each distinct message and adds one to its count for each
@@ -487,11 +483,6 @@ namespace Ethics.HelperModules.Logging
                  requestContent.Headers.Add("session_id", authRes.result.cache_hashes.load_menus);
 
                  using HttpResponseMessage secondReponse = client.PostAsync(sendInfo.BaseAddress + "dataset/call_kw", requestContent).Result;
-                if (secondReponse.IsSuccessStatusCode)
-                {
-                    string str = secondReponse.Content.ReadAsStringAsync().Result;
-                }
-
                  if (secondReponse.IsSuccessStatusCode)
                  {
                      result = true;

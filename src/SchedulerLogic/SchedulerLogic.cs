@@ -98,7 +98,6 @@ namespace Ethics.HelperModules.SchedulerLogic
 
             int firstWeek = calendar.GetWeekOfYear(date, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
 
-            var days = calendar.GetDaysInMonth(year, month);
             var daysInWeek =
                 from day in Enumerable.Range(0, calendar.GetDaysInMonth(year, month))
                 let dayDate = date.AddDays(day)
@@ -114,8 +113,7 @@ namespace Ethics.HelperModules.SchedulerLogic
             int count = 0;
             // Week of the month, weeks starting on Sunday as in DaysInWeek.
             var increment = ((int)date.Day - 1 + ((int)new DateTime(date.Year, date.Month, 1).DayOfWeek)) / 7 + 1;
-            int? intret;
-            intret = null;
+            int? intret = null;
             var i = increment;
             while (intret == null)
             {

@@ -44,15 +44,13 @@ namespace Ethics.HelperModules.SyncLogic
             {
                 if (syncConfig != null && !string.IsNullOrEmpty(syncConfig.JsonAliasName))
                 {
-                    Type t = Type.GetType($"{ syncConfig.JsonAliasName }");
+                    Type t = Type.GetType(syncConfig.JsonAliasName);
                     if (t == null)
                     {
                         Logging.Logger.Log($"Assembly Not Found: JsonAliasName={ syncConfig.JsonAliasName}", Logging.LogType.Error);
                         return null;
                     }
-                    Type toret = typeof(List<>);
-
-                    return toret.MakeGenericType(new Type[] { t });
+                    return typeof(List<>).MakeGenericType(t);
                 }
                 else
                     throw new Exception("SyncLogic -> GetGenericListType : Class Type Specification Not Found");
