@@ -80,7 +80,7 @@ namespace Ethics.HelperModules.Logging
                 Error = jsonLog.bindData(Error, null);
             }
             String strPathName = GetLogFilePath(Type);
-            return WriteErrorLog(strPathName, Error) ? true : false;
+            return WriteErrorLog(strPathName, Error);
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Ethics.HelperModules.Logging
         public static Boolean Log(Exception Error, LogType Type)
         {
             String strPathName = GetLogFilePath(Type);
-            return WriteErrorLog(strPathName, ExceptionDetail(Error)) ? true : false;
+            return WriteErrorLog(strPathName, ExceptionDetail(Error));
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Ethics.HelperModules.Logging
         public static Boolean Log(SqlException Error, LogType Type)
         {
             String strPathName = GetLogFilePath(Type);
-            return WriteErrorLog(strPathName, ParseSqlError(Error)) ? true : false;
+            return WriteErrorLog(strPathName, ParseSqlError(Error));
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace Ethics.HelperModules.Logging
         public static Boolean Log(DbEntityValidationException Error, LogType Type)
         {
             String strPathName = GetLogFilePath(Type);
-            return WriteErrorLog(strPathName, ParseDbEntitySqlError(Error)) ? true : false;
+            return WriteErrorLog(strPathName, ParseDbEntitySqlError(Error));
         }
 
         /// <summary>
@@ -183,12 +183,12 @@ namespace Ethics.HelperModules.Logging
             if (IsJsonLog) return jsonLog.bindData(ex);
 
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine("  Source\t    : " + ex.Source.ToString().Trim());
-            sb.AppendLine("  Method\t    : " + ex.TargetSite.Name.ToString());
+            sb.AppendLine("  Source\t    : " + ex.Source.Trim());
+            sb.AppendLine("  Method\t    : " + ex.TargetSite.Name);
             sb.AppendLine("  Time\t\t: " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
-            sb.AppendLine("  Computer\t: " + Dns.GetHostName().ToString());
-            sb.AppendLine("  Error\t    : " + ex.Message.ToString().Trim());
-            sb.AppendLine("  Stack Trace: " + ex.StackTrace.ToString().Trim());
+            sb.AppendLine("  Computer\t: " + Dns.GetHostName());
+            sb.AppendLine("  Error\t    : " + ex.Message.Trim());
+            sb.AppendLine("  Stack Trace: " + ex.StackTrace.Trim());
 
             return sb.ToString();
         }
@@ -205,7 +205,7 @@ namespace Ethics.HelperModules.Logging
             sb.AppendLine("  Procedure  :" + ex.Procedure.ToString());
             sb.AppendLine("  Line Number:" + ex.LineNumber.ToString());
             sb.AppendLine("  Server     :" + ex.Server.ToString());
-            sb.AppendLine("  Stack Trace: " + ex.StackTrace.ToString().Trim());
+            sb.AppendLine("  Stack Trace: " + ex.StackTrace.Trim());
             sb.AppendLine("  Time\t\t: " + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
             return sb.ToString();
         }
@@ -294,10 +294,10 @@ namespace Ethics.HelperModules.Logging
             if (IsJsonLog) return jsonLog.bindData(val,frame);
 
             string sourceName = String.Empty;
-            if(frame.GetFileName()!=null) sourceName = Convert.ToString(frame.GetFileName());
+            if(frame.GetFileName()!=null) sourceName = frame.GetFileName();
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("  Source     :" + sourceName);
-            sb.AppendLine("  Message    :" + Convert.ToString(val));
+            sb.AppendLine("  Message    :" + val);
             sb.AppendLine("  Line Number:" + Convert.ToString(frame.GetFileLineNumber()));
             sb.AppendLine("  Time\t\t:" + DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
             return sb.ToString();
@@ -371,7 +371,7 @@ namespace Ethics.HelperModules.Logging
             this.message = message;
             if (stackFrame != null)
             {
-                this.source = stackFrame.GetFileName() != null ? Convert.ToString(stackFrame.GetFileName()) : string.Empty;
+                this.source = stackFrame.GetFileName() != null ? stackFrame.GetFileName() : string.Empty;
                 this.method = stackFrame.GetMethod() != null ? Convert.ToString(stackFrame.GetMethod()) : string.Empty;
                 this.line_number = Convert.ToString(stackFrame.GetFileLineNumber());
             }

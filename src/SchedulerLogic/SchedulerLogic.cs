@@ -25,7 +25,7 @@ namespace Ethics.HelperModules.SchedulerLogic
                         switch (objSch.SchOccurs)
                         {
                             case SchOccues.Daily:
-                                retDt = DateTime.Now.AddDays((int)(objSch.SchReccursEvery ?? 1));
+                                retDt = DateTime.Now.AddDays(objSch.SchReccursEvery ?? 1);
                                 break;
                             case SchOccues.Weekly:
                                 int[] intDays = { 1, 2, 3, 4, 5, 6, 7 };
@@ -34,7 +34,7 @@ namespace Ethics.HelperModules.SchedulerLogic
                                 var dateTime = DateTime.Now;
                                 while (retDt == null)
                                 {
-                                    IEnumerable<string> days = DaysInWeek(dateTime.Year, dateTime.Month, GetWeekNumber(dateTime, Convert.ToInt32(objSch.SchReccursEvery ?? 1)), intDays).ToList();
+                                    IEnumerable<string> days = DaysInWeek(dateTime.Year, dateTime.Month, GetWeekNumber(dateTime, objSch.SchReccursEvery ?? 1), intDays).ToList();
                                     if (days.Any())
                                     {
                                         retDt = DateTime.ParseExact(days.First(), "dd-MM-yyyy", CultureInfo.InvariantCulture);
@@ -61,7 +61,7 @@ namespace Ethics.HelperModules.SchedulerLogic
                                 }
                                 if (objSch.SchMonthTheWeek > 0 && objSch.SchMonthTheDay > 0 && retDt == null)
                                 {
-                                    var dt = DateTime.Now.AddMonths((int)(objSch.SchMonthTheEvery ?? 1));
+                                    var dt = DateTime.Now.AddMonths(objSch.SchMonthTheEvery ?? 1);
                                     IEnumerable<string> days = DaysInWeek(dt.Year, dt.Month, (int)objSch.SchMonthTheWeek, new int[] { (int)objSch.SchMonthTheDay }).ToList();
                                     if (days.Any())
                                     {
@@ -112,7 +112,7 @@ namespace Ethics.HelperModules.SchedulerLogic
         {
             int count = 0;
             // Week of the month, weeks starting on Sunday as in DaysInWeek.
-            var increment = ((int)date.Day - 1 + ((int)new DateTime(date.Year, date.Month, 1).DayOfWeek)) / 7 + 1;
+            var increment = (date.Day - 1 + ((int)new DateTime(date.Year, date.Month, 1).DayOfWeek)) / 7 + 1;
             int? intret = null;
             var i = increment;
             while (intret == null)

@@ -24,7 +24,7 @@ namespace Ethics.HelperModules.SyncLogic
         public string Direction { get; set; }
         public SyncDirection? SyncDirection {
             get {
-                return (SyncDirection)(Direction == "CPOS_TO_POS" ? global::Ethics.HelperModules.SyncLogic.SyncDirection.CPOS_TO_POS : global::Ethics.HelperModules.SyncLogic.SyncDirection.POS_TO_CPOS);
+                return Direction == "CPOS_TO_POS" ? global::Ethics.HelperModules.SyncLogic.SyncDirection.CPOS_TO_POS : global::Ethics.HelperModules.SyncLogic.SyncDirection.POS_TO_CPOS;
             }
         }
         public DynamicParameters dParam(string status)

@@ -70,9 +70,9 @@ namespace Ethics.HelperModules.SyncLogic
             List<SqlParameter> oSqlParam = new List<SqlParameter>();
             
             if (id != null && id.GetType()==typeof(int) && (int)id >0 )
-                oSqlParam.Add(((int)id).ToSqlParameter("@StoreId", SqlDbType.Text));///Sync information for Spacific Store
+                oSqlParam.Add(id.ToSqlParameter("@StoreId", SqlDbType.Text));///Sync information for Spacific Store
             if (id != null && id.GetType() == typeof(string) && !string.IsNullOrEmpty((string)id) )
-                oSqlParam.Add(((string)id).ToSqlParameter("@StoreCode", SqlDbType.Text));///Sync information for Spacific Store
+                oSqlParam.Add(id.ToSqlParameter("@StoreCode", SqlDbType.Text));///Sync information for Spacific Store
 
             if (!string.IsNullOrEmpty(status))
                 oSqlParam.Add(status.ToSqlParameter("@SP_STATUS", SqlDbType.Text));///Synchronization Status for Filter Record
