@@ -63,10 +63,10 @@ namespace Ethics.HelperModules.ApiCallLogic
                 {
                     // Age is measured from the file's creation time, not its last write, so
                     // rewriting the token does not extend its life.
-                    DateTime AccessedTime = File.GetCreationTime(retFilePath);
+                    DateTime createdTime = File.GetCreationTime(retFilePath);
 
                     //calculate hours passed since the file was created
-                    double diffHoures = DateTime.Now.Subtract(AccessedTime).TotalHours;
+                    double diffHoures = DateTime.Now.Subtract(createdTime).TotalHours;
                     // Example: created 10:00, checked 11:01 gives 1.02 hours, so the file is
                     // recreated empty and the stored token is dropped. Exactly 1.0 hours is kept.
                     if (diffHoures > 1)

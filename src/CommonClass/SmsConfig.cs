@@ -108,8 +108,8 @@ namespace Ethics.HelperModules.CommonClass
                 response.RequestMessage = null;
                 if (response.IsSuccessStatusCode)
                 {
-                    string products = response.Content.ReadAsStringAsync().Result;
-                    respDetail = Newtonsoft.Json.JsonConvert.DeserializeObject<SMSResponse>(products);
+                    string responseText = response.Content.ReadAsStringAsync().Result;
+                    respDetail = Newtonsoft.Json.JsonConvert.DeserializeObject<SMSResponse>(responseText);
                     // A success status with no JobId in the body is treated as a gateway-level
                     // failure and logged, but the response is still returned as is.
                     if (!respDetail.JobId.HasValue)
@@ -140,8 +140,8 @@ namespace Ethics.HelperModules.CommonClass
                 HttpResponseMessage response = await client.GetAsync(string.Format("{0}{1}", this.ApiURL, this.GetQueryStringOfAPI(MobileNo, messageText)));
                 if (response.IsSuccessStatusCode)
                 {
-                    string products = response.Content.ReadAsStringAsync().Result;
-                    respDetail = Newtonsoft.Json.JsonConvert.DeserializeObject<SMSResponse>(products);
+                    string responseText = response.Content.ReadAsStringAsync().Result;
+                    respDetail = Newtonsoft.Json.JsonConvert.DeserializeObject<SMSResponse>(responseText);
                 }
                 else
                 {

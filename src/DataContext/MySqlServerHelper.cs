@@ -356,10 +356,10 @@ namespace Ethics.HelperModules.DataContext
                     sqlcmd.Transaction = GetTransaction;
                 }
 
-                object _x = sqlcmd.ExecuteScalar();
+                object scalar = sqlcmd.ExecuteScalar();
                 // A value of another type (e.g. long for T = int) is converted; DBNull or null
                 // gives default(T).
-                returnObj = (_x == null || _x == DBNull.Value) ? (T?)null : (T)Convert.ChangeType(_x, typeof(T));
+                returnObj = (scalar == null || scalar == DBNull.Value) ? (T?)null : (T)Convert.ChangeType(scalar, typeof(T));
 
                 return returnObj.GetValueOrDefault();
 
@@ -387,11 +387,11 @@ namespace Ethics.HelperModules.DataContext
 
                 if (SetTransactionOn) sqlcmd.Transaction = GetTransaction;
 
-                var x = await sqlcmd.ExecuteScalarAsync();
+                var scalar = await sqlcmd.ExecuteScalarAsync();
                 // Converted as in the synchronous version.
-                T? returObj = (x == null || x == DBNull.Value) ? (T?)null : (T)Convert.ChangeType(x, typeof(T));
+                T? returnObj = (scalar == null || scalar == DBNull.Value) ? (T?)null : (T)Convert.ChangeType(scalar, typeof(T));
 
-                return returObj.GetValueOrDefault();
+                return returnObj.GetValueOrDefault();
             }
             catch (Exception)
             {

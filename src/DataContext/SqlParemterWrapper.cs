@@ -27,24 +27,24 @@ public class PrepareDapperParameterList : IDisposable
             Type t = objModel.GetType();
             PropertyInfo[] prop = t.GetProperties();
 
-            var ignoreSQlParamProp = prop.Where(x => !Attribute.IsDefined(x, typeof(IgnoreSqlParameterAttribute)));
-            foreach (var pro in ignoreSQlParamProp.Where(x => x.GetValue(objModel) != null).ToList())
+            var parameterProperties = prop.Where(x => !Attribute.IsDefined(x, typeof(IgnoreSqlParameterAttribute)));
+            foreach (var pro in parameterProperties.Where(x => x.GetValue(objModel) != null).ToList())
             {
 
                 if (pro.GetValue(objModel) != null || (pro.GetValue(objModel) != null && pro.GetValue(objModel).GetType() == typeof(string) && !string.IsNullOrEmpty((string)pro.GetValue(objModel))))
                 {
                     string parameterName = string.Format("@{0}", pro.Name);
-                    var SqlParameterNameAttribute = pro.GetCustomAttributes(typeof(SqlParameterNameAttribute), false);
-                    if (SqlParameterNameAttribute.Length > 0)
+                    var nameAttributes = pro.GetCustomAttributes(typeof(SqlParameterNameAttribute), false);
+                    if (nameAttributes.Length > 0)
                     {
-                        if ((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName != null && !string.IsNullOrEmpty((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName))
+                        if ((nameAttributes[0] as SqlParameterNameAttribute).PropName != null && !string.IsNullOrEmpty((nameAttributes[0] as SqlParameterNameAttribute).PropName))
                         {
                             if (!isString)
                             {
-                                parameterName = string.Format("@{0}", (SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName);
+                                parameterName = string.Format("@{0}", (nameAttributes[0] as SqlParameterNameAttribute).PropName);
                             }
                             else {
-                                parameterName = getValueString(pro.GetValue(objModel), (SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName);
+                                parameterName = getValueString(pro.GetValue(objModel), (nameAttributes[0] as SqlParameterNameAttribute).PropName);
                             }
                         }
                         else if (isString)
@@ -132,20 +132,20 @@ public class PrepareSqlParameterList : IDisposable
             Type t = objModel.GetType();
             PropertyInfo[] prop = t.GetProperties();
 
-            var ignoreSQlParamProp = prop.Where(x => !Attribute.IsDefined(x, typeof(IgnoreSqlParameterAttribute)));
-            foreach (var pro in ignoreSQlParamProp)
+            var parameterProperties = prop.Where(x => !Attribute.IsDefined(x, typeof(IgnoreSqlParameterAttribute)));
+            foreach (var pro in parameterProperties)
             {
 
                 // An output property is sent even while its value is still null.
                 if (pro.GetValue(objModel) != null || Attribute.IsDefined(pro, typeof(OutputSqlParameterAttribute)) || (pro.GetValue(objModel) != null && pro.GetValue(objModel).GetType() == typeof(string) && !string.IsNullOrEmpty((string)pro.GetValue(objModel))))
                 {
                     string parameterName = string.Format("@{0}", pro.Name);
-                    var SqlParameterNameAttribute = pro.GetCustomAttributes(typeof(SqlParameterNameAttribute), false);
-                    if (SqlParameterNameAttribute.Length > 0)
+                    var nameAttributes = pro.GetCustomAttributes(typeof(SqlParameterNameAttribute), false);
+                    if (nameAttributes.Length > 0)
                     {
-                        if ((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName != null && !string.IsNullOrEmpty((SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName))
+                        if ((nameAttributes[0] as SqlParameterNameAttribute).PropName != null && !string.IsNullOrEmpty((nameAttributes[0] as SqlParameterNameAttribute).PropName))
                         {
-                            parameterName = string.Format("@{0}", (SqlParameterNameAttribute[0] as SqlParameterNameAttribute).PropName);
+                            parameterName = string.Format("@{0}", (nameAttributes[0] as SqlParameterNameAttribute).PropName);
                         }
                     }
 

@@ -53,16 +53,16 @@ namespace Ethics.HelperModules.ExtensionMethods
         public static string ToConvertHash256(string input)
         {
             using HashAlgorithm shaM = new SHA256CryptoServiceProvider();
-            byte[] hash = Encoding.UTF8.GetBytes(input);
-            byte[] hashed = shaM.ComputeHash(hash);
+            byte[] inputBytes = Encoding.UTF8.GetBytes(input);
+            byte[] hashed = shaM.ComputeHash(inputBytes);
 
             return Convert.ToBase64String(hashed);
         }
         public static string ToConvertHash512(string input)
         {
             using HashAlgorithm shaM = new SHA512CryptoServiceProvider();
-            byte[] hash = Encoding.UTF8.GetBytes(input);
-            byte[] hashed = shaM.ComputeHash(hash);
+            byte[] inputBytes = Encoding.UTF8.GetBytes(input);
+            byte[] hashed = shaM.ComputeHash(inputBytes);
 
             return Convert.ToBase64String(hashed);
         }
@@ -194,11 +194,11 @@ namespace Ethics.HelperModules.ExtensionMethods
             if (!string.IsNullOrEmpty(str))
             {
                 var startLength = ((str.Length / 2) - 1);
-                var LowLength = Math.Min(10, str.Length - startLength);
-                var extractCode = str.Substring(startLength,LowLength);
-                var tempString = str.ToCharArray().ToList<char>();
-                tempString.RemoveRange(startLength,LowLength);
-                req = string.Join("",tempString.ToArray());
+                var tokenLength = Math.Min(10, str.Length - startLength);
+                var extractCode = str.Substring(startLength,tokenLength);
+                var chars = str.ToCharArray().ToList<char>();
+                chars.RemoveRange(startLength,tokenLength);
+                req = string.Join("",chars.ToArray());
                 token = extractCode;
             }
         }

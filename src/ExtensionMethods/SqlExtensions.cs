@@ -51,9 +51,9 @@ namespace Ethics.HelperModules.ExtensionMethods
         
                 // The list builder is disposed once its list is returned; the returned list itself
                 // is not disposed.
-                using (PrepareSqlParameterList _PsqlParam = new PrepareSqlParameterList())
+                using (PrepareSqlParameterList sqlFormatter = new PrepareSqlParameterList())
                 {
-                    return _PsqlParam.GetSqlParameterFromObject(val);
+                    return sqlFormatter.GetSqlParameterFromObject(val);
                 }
 
         }

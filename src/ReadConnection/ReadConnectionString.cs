@@ -21,27 +21,27 @@ namespace Ethics.HelperModules.ReadConnection
         {
             var unicode = new UTF8Encoding();
             var bufEncodedStr = unicode.GetBytes(str);
-            var doc = new TripleDESCryptoServiceProvider();
-            doc.Key = Encoding.UTF8.GetBytes("<ENCRYPTION-KEY>");
-            doc.Mode = CipherMode.ECB;
-            doc.Padding = PaddingMode.PKCS7;
-            ICryptoTransform trn = doc.CreateEncryptor();
-            var by = trn.TransformFinalBlock(bufEncodedStr, 0, bufEncodedStr.Length);
-            doc.Clear();
+            var tripleDes = new TripleDESCryptoServiceProvider();
+            tripleDes.Key = Encoding.UTF8.GetBytes("<ENCRYPTION-KEY>");
+            tripleDes.Mode = CipherMode.ECB;
+            tripleDes.Padding = PaddingMode.PKCS7;
+            ICryptoTransform transform = tripleDes.CreateEncryptor();
+            var cipherBytes = transform.TransformFinalBlock(bufEncodedStr, 0, bufEncodedStr.Length);
+            tripleDes.Clear();
 
-            return Convert.ToBase64String(by, 0, by.Length);
+            return Convert.ToBase64String(cipherBytes, 0, cipherBytes.Length);
         }
 
         public string DecrytString(string str)
         {
-            var by = Convert.FromBase64String(str);
-            var doc = new TripleDESCryptoServiceProvider();
-            doc.Key = Encoding.UTF8.GetBytes("<ENCRYPTION-KEY>");
-            doc.Mode = CipherMode.ECB;
-            doc.Padding = PaddingMode.PKCS7;
-            ICryptoTransform trn = doc.CreateDecryptor();
-            var toret = trn.TransformFinalBlock(by, 0, by.Length);
-            doc.Clear();
+            var cipherBytes = Convert.FromBase64String(str);
+            var tripleDes = new TripleDESCryptoServiceProvider();
+            tripleDes.Key = Encoding.UTF8.GetBytes("<ENCRYPTION-KEY>");
+            tripleDes.Mode = CipherMode.ECB;
+            tripleDes.Padding = PaddingMode.PKCS7;
+            ICryptoTransform transform = tripleDes.CreateDecryptor();
+            var toret = transform.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
+            tripleDes.Clear();
 
             return Encoding.UTF8.GetString(toret);
         }

@@ -101,8 +101,8 @@ namespace Ethics.HelperModules.SchedulerLogic
             var daysInWeek =
                 from day in Enumerable.Range(0, calendar.GetDaysInMonth(year, month))
                 let dayDate = date.AddDays(day)
-                let week2 = calendar.GetWeekOfYear(dayDate, CalendarWeekRule.FirstDay, DayOfWeek.Sunday) - firstWeek + 1
-                where week2 == week && dayDate > DateTime.Now && daysin.Contains((int)dayDate.DayOfWeek)
+                let dayWeek = calendar.GetWeekOfYear(dayDate, CalendarWeekRule.FirstDay, DayOfWeek.Sunday) - firstWeek + 1
+                where dayWeek == week && dayDate > DateTime.Now && daysin.Contains((int)dayDate.DayOfWeek)
                 select dayDate.Day;
             foreach (var d in daysInWeek)
                 yield return $"{d:00}-{month:00}-{year:0000}";
@@ -112,9 +112,9 @@ namespace Ethics.HelperModules.SchedulerLogic
         {
             int count = 0;
             // Week of the month, weeks starting on Sunday as in DaysInWeek.
-            var increment = (date.Day - 1 + ((int)new DateTime(date.Year, date.Month, 1).DayOfWeek)) / 7 + 1;
+            var weekOfMonth = (date.Day - 1 + ((int)new DateTime(date.Year, date.Month, 1).DayOfWeek)) / 7 + 1;
             int? intret = null;
-            var i = increment;
+            var i = weekOfMonth;
             while (intret == null)
             {
                 if (count < 10)
